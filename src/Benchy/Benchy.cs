@@ -44,7 +44,7 @@ public class Benchy : MonoBehaviour
     private static Stopwatch   sw;
     
     public static List<ClassEntry> GetClassEntries(){if(instance==null){instance=new List<ClassEntry>();} return instance; }
-    public static void ClearClassEntries() {instance.Clear();}
+    public static void ClearClassEntries() {GetClassEntries().Clear();}
 
 
     public static bool Save(string filename)
@@ -163,7 +163,7 @@ public class Benchy : MonoBehaviour
         #region .cen
         using (CsvFileWriter writer = new CsvFileWriter(filename.Replace(".csv","")+"_"+timestamp+".cen"))
         {
-                for(int i = 0;i < instance.Count;i++)
+                for(int i = 0;i < GetClassEntries().Count;i++)
                 { 
                     CsvRow row = new CsvRow(); 
                     row.Add("Root");
@@ -348,6 +348,11 @@ public class Benchy : MonoBehaviour
                     i++;
                 }
             }
+        }
+        if(timestamp == null)
+        {
+            Debug.Log("File does not appear to be a valid bBnchy session");
+            return false;
         }
         #region .cmu
         try{
@@ -829,11 +834,6 @@ public class Benchy : MonoBehaviour
             }
         }
         #endregion
-        if(timestamp == null)
-        {
-            Debug.Log("File does not appear to be a valid bBnchy session");
-            return false;
-        }
         LastRun = File.GetCreationTime(filename);
         return true;
         }
@@ -1469,7 +1469,7 @@ public class Benchy : MonoBehaviour
     }
     public static void EndInjected(string methodName)
     { 
-        BeginInjected(methodName,"Static");
+        EndInjected(methodName,"Static");
     }
     public static void End(string microSection = "")
     {

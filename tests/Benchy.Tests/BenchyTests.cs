@@ -20,9 +20,29 @@ public class GameScript : MonoBehaviour
         Benchy.End();
     }
 
+    public void Fire()
+    {
+        Benchy.BeginInjected("Fire");
+        Thread.Sleep(2);
+        Benchy.EndInjected("Fire");
+    }
+
+    public void Shoot()
+    {
+        Reload();
+    }
+
+    private void Reload()
+    {
+        Benchy.BeginInjected("Reload", "Game (Weapon)");
+        Thread.Sleep(2);
+        Benchy.EndInjected("Reload", "Game (Weapon)");
+    }
+
     public void Stop()
     {
         Benchy.End();
+        Benchy.EndInjected("Fire");
     }
 }
 
@@ -135,6 +155,23 @@ public class BenchyTests
         script.Stop();
 
         Assert.Empty(Benchy.GetProfile);
+    }
+
+    [Fact]
+    public void InjectedCallsAreProfiledUnderStaticOrTheirClassName()
+    {
+        for (int i = 0; i < 5; i++)
+        {
+            script.Fire();
+        }
+        script.Shoot();
+
+        var fire = Benchy.GetProfile["Static.Fire ( Child of: BenchyTests.InjectedCallsAreProfiledUnderStaticOrTheirClassName )"];
+        Assert.Equal(5, fire.totalCalls);
+        Assert.True(fire.totalMilliseconds >= 10);
+        var reload = Benchy.GetProfile["Weapon.Reload ( Child of: BenchyTests.InjectedCallsAreProfiledUnderStaticOrTheirClassName )"];
+        Assert.Equal(1, reload.totalCalls);
+        Assert.True(reload.totalMilliseconds >= 2);
     }
 
     [Fact]
@@ -251,6 +288,16 @@ public class BenchyTests
         Assert.Contains(Benchy.GetCallStackInformation, i => i.method == Tag("Tick"));
         Assert.Contains(Benchy.GetClassEntries(), e => e.key == Tag("Tick"));
         Assert.True(Benchy.GetProfileInstances["GameScript"] >= 1);
+    }
+
+    [Fact]
+    public void LoadOfAFileThatIsNotASessionReturnsFalse()
+    {
+        string folder = Directory.CreateTempSubdirectory("benchy-").FullName;
+        string empty = Path.Combine(folder, "empty.csv");
+        File.WriteAllText(empty, "");
+
+        Assert.False(Benchy.Load(empty));
     }
 
     [Fact]
