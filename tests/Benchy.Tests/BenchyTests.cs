@@ -307,10 +307,13 @@ public class BenchyTests
         RunFrames(1);
 
         string overview = Printed(() => BenchyRuntime.RenderWidget(Location.UpperLeft, BenchyRuntime.WidgetType.Overview));
+        string expensive = Printed(() => BenchyRuntime.RenderWidget(Location.UpperRight, BenchyRuntime.WidgetType.ExpensiveMethodsMS));
 
         Assert.Contains("FPS Output", overview);
         Assert.Matches(@"Current:\t\t \d+ mb", overview);
         Assert.Contains("Most Expensive:\t " + Tag("Tick"), overview);
+        Assert.Matches(Regex.Escape(Tag("Tick")) + @"\n\d+\.\d{3}ms\n", expensive);
+        Assert.Contains("Most Expensive:\t " + Tag("Tick"), expensive);
     }
 
     [Fact]
@@ -331,6 +334,9 @@ public class BenchyTests
 
             string callsPerc = Printed(() => BenchyRuntime.RenderExecutedMethodsPercWidget(location));
             Assert.Contains(Tag("Tick") + "\n100.0%\n", callsPerc);
+
+            string expensive = Printed(() => BenchyRuntime.RenderExpensiveMethodsMSWidget(location));
+            Assert.Matches(Regex.Escape(Tag("Tick")) + @"\n\d+\.\d{3}ms\n", expensive);
 
             string expensivePerc = Printed(() => BenchyRuntime.RenderExpensiveMethodsPercWidget(location));
             Assert.Matches(Regex.Escape(Tag("Tick")) + @"\n\d+\.\d%\n", expensivePerc);

@@ -100,10 +100,14 @@ public class BenchyRuntime : MonoBehaviour {
 		if(type == WidgetType.Overview) {
 			RenderOverviewWidget(location);
 		}
+		if(type == WidgetType.ExpensiveMethodsMS) {
+			RenderExpensiveMethodsMSWidget(location);
+		}
 	}
 	
 	public static void RenderExecutedMethodsCallsWidget(Location location)
 	{
+        StartRuntimeCapture();
 		// TOP RIGHT
 		if(location == Location.UpperRight) {
 			GUI.Label(new Rect(Screen.width - 310, 10, 300, 310), " ", background); 		
@@ -342,6 +346,7 @@ public class BenchyRuntime : MonoBehaviour {
 	
 	public static void RenderExecutedMethodsPercWidget(Location location)
 	{
+        StartRuntimeCapture();
 		// TOP RIGHT
 		if(location == Location.UpperRight) {
 			GUI.Label(new Rect(Screen.width - 310, 10, 300, 310), " ", background); 		
@@ -572,6 +577,7 @@ public class BenchyRuntime : MonoBehaviour {
 	
 	public static void RenderExpensiveMethodsMSWidget(Location location)
 	{
+        StartRuntimeCapture();
 		// TOP RIGHT
 		if(location == Location.UpperRight) {
 			GUI.Label(new Rect(Screen.width - 310, 10, 300, 310), " ", background); 		
@@ -586,6 +592,53 @@ public class BenchyRuntime : MonoBehaviour {
 
 			GUILayout.BeginArea(new Rect (Screen.width - 305, 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
+			
+			var projects = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			{
+                totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
+				totalMSCalls += item.Value.totalCalls;
+
+				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxMethodCalls) {
+					maxMethodsCallsName = item.Key;
+					
+					if(item.Value.microProfilingSection) {
+						maxMethodsCallsName = item.Key.Replace("\n", " ");
+					}
+					
+					maxMethodCalls = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
+				}
+	
+				if(longestMethodNameLength < item.Key.Length) {
+					longestMethodNameLength = item.Key.Length;
+				}
+				
+				if(item.Value.microProfilingSection) {
+					if(longestMethodNameLength < ("\t+" + item.Value.microProfilingSectionDesc).Length) {
+						longestMethodNameLength = ("\t+" + item.Value.microProfilingSectionDesc).Length;
+					}
+				}
+			}			
+
+			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			{
+				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
+				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
+				
+				string lblFunctionName = item.Key;
+				
+				if(item.Value.microProfilingSection) {
+					lblFunctionName = "\t+" + item.Value.microProfilingSectionDesc;
+				}
+				
+				percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / totalMS;
+				
+				GUILayout.BeginHorizontal ();
+				GUILayout.Label(lblFunctionName, textStyle);
+				GUILayout.Label(lblAverageValue + "ms" , textStyleRight);
+				GUILayout.EndHorizontal ();
+			}
 			
 			GUILayout.EndScrollView ();
 			GUILayout.EndArea ();
@@ -804,6 +857,7 @@ public class BenchyRuntime : MonoBehaviour {
 	
 	public static void RenderExpensiveMethodsPercWidget(Location location)
 	{
+        StartRuntimeCapture();
 		// TOP RIGHT
 		if(location == Location.UpperRight) {
 			GUI.Label(new Rect(Screen.width - 310, 10, 300, 310), " ", background); 		
@@ -1083,6 +1137,7 @@ public class BenchyRuntime : MonoBehaviour {
 
 	public static void RenderOverviewWidget(Location location)
 	{
+        StartRuntimeCapture();
 		// TOP RIGHT
 		if(location == Location.UpperRight) {
 			GUI.Label(new Rect(Screen.width - 310, 10, 300, 310), " ", background); 
