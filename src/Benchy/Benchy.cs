@@ -64,7 +64,7 @@ public class Benchy : MonoBehaviour
 	private static void SaveSpec(string filename)
     { 
  
-		var timestamp = DateTime.Now.ToString("yyyyMMdd-hhmmss");
+		var timestamp = DateTime.Now.ToString("yyyyMMdd-HHmmss");
  
 		string path = Path.Combine(filename.Replace(Path.GetFileName(filename),""), timestamp);
 		
@@ -1653,8 +1653,8 @@ public class Benchy : MonoBehaviour
         entryObj.UTCKey                              = string.Format(
                                                     "{0}{1}{2}" , 
                                                     DateTime.UtcNow.Hour.ToString(),
-                                                    DateTime.UtcNow.Minute.ToString(),
-                                                    DateTime.UtcNow.Second.ToString()
+                                                    DateTime.UtcNow.Minute.ToString("00"),
+                                                    DateTime.UtcNow.Second.ToString("00")
                                                    );
         entryObj.currentFPS= Benchy.GetCurrentFPS;
         currentProfile.currentFPSAtTimeOfEvent       =Benchy.GetCurrentFPS;
@@ -1711,11 +1711,11 @@ public class Benchy : MonoBehaviour
         var entry =
             complexEntries.Where(x=>x.UTCKey == string.Format("{0}{1}{2}", 
             DateTime.UtcNow.Hour.ToString(),
-            DateTime.UtcNow.Minute.ToString(),
-            DateTime.UtcNow.Second.ToString())).FirstOrDefault() ; 
+            DateTime.UtcNow.Minute.ToString("00"),
+            DateTime.UtcNow.Second.ToString("00"))).FirstOrDefault() ; 
         
         if(entry !=null){
-            entry.currentFPS= Benchy.GetCurrentFPS + entry.currentFPS/2;
+            entry.currentFPS= (Benchy.GetCurrentFPS + entry.currentFPS)/2;
         }
         currentProfile.totalCalls++;
         currentProfile.currentFPSAtTimeOfEvent       =Benchy.GetCurrentFPS;
@@ -1856,8 +1856,8 @@ public class Benchy : MonoBehaviour
                 currentProfile.UTCKey                              = string.Format(
                                                              "{0}{1}{2}" , 
                                                             DateTime.UtcNow.Hour.ToString(),
-                                                            DateTime.UtcNow.Minute.ToString(),
-                                                            DateTime.UtcNow.Second.ToString()
+                                                            DateTime.UtcNow.Minute.ToString("00"),
+                                                            DateTime.UtcNow.Second.ToString("00")
                                                            );
                 profilesFPSTimeLine[currentProfile.UTCKey] = currentProfile;
                  

@@ -135,6 +135,19 @@ namespace UnityEngine
 
     public class GUIStyle
     {
+        public GUIStyle()
+        {
+        }
+
+        public GUIStyle(GUIStyle other)
+        {
+            fontSize = other.fontSize;
+            wordWrap = other.wordWrap;
+            alignment = other.alignment;
+            fontStyle = other.fontStyle;
+            normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
+        }
+
         public int fontSize { get; set; }
         public bool wordWrap { get; set; }
         public TextAnchor alignment { get; set; }

@@ -136,6 +136,7 @@ public class BenchyTests
     public void MethodsWrappedInBeginEndAreProfiledWithTheirCaller()
     {
         Assert.False(Benchy.IsRunning);
+        RunFrames(1);
         for (int i = 0; i < 3; i++)
         {
             script.Tick();
@@ -146,6 +147,7 @@ public class BenchyTests
         Assert.Equal(3, method.totalCalls);
         Assert.True(method.totalMilliseconds >= 6);
         Assert.NotEmpty(method.complexType);
+        Assert.All(method.complexType, sample => Assert.Equal(Benchy.GetCurrentFPS, sample.currentFPS));
         Assert.Equal(3, Benchy.GetProfile[Tag("Aim (mp)")].totalCalls);
     }
 

@@ -68,7 +68,7 @@ public class BenchyRuntime : MonoBehaviour {
             tempTexture.hideFlags = HideFlags.HideAndDontSave;			
 			
 			
-			background = PlayGUISkin.box;
+			background = new GUIStyle(PlayGUISkin.box);
 			background.wordWrap = false;
 			background.alignment = TextAnchor.UpperLeft;
 			
@@ -78,7 +78,7 @@ public class BenchyRuntime : MonoBehaviour {
 			
             background.normal.background = tempTexture;
 			
-			topicName = PlayGUISkin.box;
+			topicName = new GUIStyle(PlayGUISkin.box);
 			topicName.wordWrap = false;
 			topicName.fontStyle = FontStyle.Bold;
 			topicName.alignment = TextAnchor.MiddleCenter;
