@@ -94,18 +94,14 @@ public class Benchy : MonoBehaviour
                     CsvRow row = new CsvRow(); 
                     string key = profiles.Keys.ElementAt(i);
                     row.Add(key.Replace("\n",""));
-                    double val1 = profiles[key].totalMilliseconds;
-                    row.Add(val1.ToString());
-                    double val2 = profiles[key].currentFPSAtTimeOfEvent;
-                    row.Add(val2.ToString());
-                    int val4 = profiles[key].totalCalls;
-                    row.Add(val4.ToString());
-                    bool val5 = profiles[key].microProfilingSection;
-                    row.Add(val5.ToString());
-                    string val6 = profiles[key].microProfilingSectionDesc;
-                    if(val6 != null)
+                    row.Add(profiles[key].totalMilliseconds.ToString());
+                    row.Add(profiles[key].currentFPSAtTimeOfEvent.ToString());
+                    row.Add(profiles[key].totalCalls.ToString());
+                    row.Add(profiles[key].microProfilingSection.ToString());
+                    string description = profiles[key].microProfilingSectionDesc;
+                    if(description != null)
                     {
-                         row.Add(val6.ToString());
+                         row.Add(description);
                     }
                     else
                     { 
@@ -123,8 +119,7 @@ public class Benchy : MonoBehaviour
                     CsvRow row = new CsvRow(); 
                     string key = Cumulative.Keys.ElementAt(i);
                     row.Add(key.Replace("\n",""));
-                    var val1 = Cumulative[key];
-                    row.Add(val1.ToString());
+                    row.Add(Cumulative[key].ToString());
                     writer.WriteRow(row);
                 }
         }
@@ -153,8 +148,7 @@ public class Benchy : MonoBehaviour
                     {
                         row.Add("");
                     }
-                    int val = callStackInformation[i].methodSourceFileLineNumber;
-                        row.Add(val.ToString());
+                    row.Add(callStackInformation[i].methodSourceFileLineNumber.ToString());
                      
                     writer.WriteRow(row);
                 }
@@ -167,32 +161,28 @@ public class Benchy : MonoBehaviour
                 { 
                     CsvRow row = new CsvRow(); 
                     row.Add("Root");
-                    bool isRoot = instance[i].isRoot;
-                    row.Add(isRoot.ToString());
-                    bool val1 = instance[i].isVisible;
-                    row.Add(val1.ToString());
-                    int val2 = instance[i].ItemID;
-                    row.Add(val2.ToString());
-                    string val3 = instance[i].key;
-                    if(val3!=null)
+                    row.Add(instance[i].isRoot.ToString());
+                    row.Add(instance[i].isVisible.ToString());
+                    row.Add(instance[i].ItemID.ToString());
+                    string key = instance[i].key;
+                    if(key!=null)
                     {
-                       row.Add(val3);
+                       row.Add(key);
                     }
                     else
                     {
                         row.Add("");
                     }
-                     int? val4 = instance[i].ParentItemID;
-                     if(val4!=null)
+                     int? parentItemID = instance[i].ParentItemID;
+                     if(parentItemID!=null)
                      {
-                        row.Add(val4.ToString());
+                        row.Add(parentItemID.ToString());
                      }
                      else
                      {
                         row.Add("-1");
                      }
-                     int val5 = instance[i].Timing;
-                     row.Add(val5.ToString());
+                     row.Add(instance[i].Timing.ToString());
                     writer.WriteRow(row);
                 }
         }
@@ -208,14 +198,12 @@ public class Benchy : MonoBehaviour
                     {
                         CsvRow row = new CsvRow(); 
                         row.Add(key.Replace("\n",""));
-                        double val2 = profiles[key].complexType[j].currentFPS;
-                        row.Add(val2.ToString());
-                        double val1 = profiles[key].complexType[j].totalMs;
-                        row.Add(val1.ToString());
-                        string val4 = profiles[key].complexType[j].UTCKey;
-                        if(val4!=null)
+                        row.Add(profiles[key].complexType[j].currentFPS.ToString());
+                        row.Add(profiles[key].complexType[j].totalMs.ToString());
+                        string utcKey = profiles[key].complexType[j].UTCKey;
+                        if(utcKey!=null)
                         {
-                            row.Add(val4.ToString());
+                            row.Add(utcKey);
                         }
                         else
                         {
@@ -235,25 +223,22 @@ public class Benchy : MonoBehaviour
                     string key                     = profilesFPSTimeLine.Keys.ElementAt(i);
                     CsvRow row = new CsvRow(); 
                     row.Add(key.Replace("\n",""));
-                    double val1 = profilesFPSTimeLine[key].currentFPS;
-                    row.Add(val1.ToString());
-                    bool   val3 = profilesFPSTimeLine[key].microProfilingSection;
-                    row.Add(val3.ToString());
-                    string val4 = profilesFPSTimeLine[key].microProfilingSectionDesc;
-                    if(val4!=null)
+                    row.Add(profilesFPSTimeLine[key].currentFPS.ToString());
+                    row.Add(profilesFPSTimeLine[key].microProfilingSection.ToString());
+                    string description = profilesFPSTimeLine[key].microProfilingSectionDesc;
+                    if(description!=null)
                     {
-                        row.Add(val4.ToString());
+                        row.Add(description);
                     }
                     else
                     {
                         row.Add("");
                     }
-                    int    val2 = profilesFPSTimeLine[key].totalCalls;
-                    row.Add(val2.ToString());
-                    string val5 = profilesFPSTimeLine[key].UTCKey;
-                    if(val5!=null)
+                    row.Add(profilesFPSTimeLine[key].totalCalls.ToString());
+                    string utcKey = profilesFPSTimeLine[key].UTCKey;
+                    if(utcKey!=null)
                     {
-                        row.Add(val5.ToString());
+                        row.Add(utcKey);
                     }
                     else
                     {
@@ -272,8 +257,7 @@ public class Benchy : MonoBehaviour
                     string key = profileInstances.Keys.ElementAt(i);
                     CsvRow row = new CsvRow(); 
                     row.Add(key.Replace("\n",""));
-                    int val1 = profileInstances[key];
-                    row.Add(val1.ToString());
+                    row.Add(profileInstances[key].ToString());
                     
                     writer.WriteRow(row);
                 }
@@ -287,18 +271,14 @@ public class Benchy : MonoBehaviour
                     string key = profilesFPS.Keys.ElementAt(i);
                     CsvRow row = new CsvRow(); 
                     row.Add(key.Replace("\n",""));
-                    double val1 = profilesFPS[key].totalMilliseconds;
-                    row.Add(val1.ToString());
-                    double val2 = profilesFPS[key].currentFPSAtTimeOfEvent;
-                    row.Add(val2.ToString());
-                    int val4 = profilesFPS[key].totalCalls;
-                    row.Add(val4.ToString());
-                    bool val5 = profilesFPS[key].microProfilingSection;
-                        row.Add(val5.ToString());
-                    string val6 = profilesFPS[key].microProfilingSectionDesc;
-                    if(val6 != null)
+                    row.Add(profilesFPS[key].totalMilliseconds.ToString());
+                    row.Add(profilesFPS[key].currentFPSAtTimeOfEvent.ToString());
+                    row.Add(profilesFPS[key].totalCalls.ToString());
+                    row.Add(profilesFPS[key].microProfilingSection.ToString());
+                    string description = profilesFPS[key].microProfilingSectionDesc;
+                    if(description != null)
                     {
-                        row.Add(val6.ToString());
+                        row.Add(description);
                     }else { row.Add(""); }
                     writer.WriteRow(row);
                 }
