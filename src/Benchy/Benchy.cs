@@ -1513,10 +1513,10 @@ public class Benchy : MonoBehaviour
         {
             Debug.Log(methodStackTrace);
         }
-        var tag         = string.Format("{0}.{1}",(className.Replace(" (",">>>").Replace(")","")).ToString(),methodName) ;
+        var tag         = string.Format("{0}.{1}",className.Replace(" (",">>>").Replace(")",""),methodName) ;
         string[] split = className.Split(' ');
         try{
-             tag = string.Format("{0}.{1}",(split[split.Length-1].Replace("(","").Replace(")","")).ToString(),methodName) ;
+             tag = string.Format("{0}.{1}",split[split.Length-1].Replace("(","").Replace(")",""),methodName) ;
         }catch{}
         if(callingType != null)
         {
@@ -1657,10 +1657,10 @@ public class Benchy : MonoBehaviour
 
     public static void EndInjected(string methodName,string className)
     {
-        var tag = string.Format("{0}.{1}",(className.Replace(" (",">>>").Replace(")","")).ToString(),methodName) ;
+        var tag = string.Format("{0}.{1}",className.Replace(" (",">>>").Replace(")",""),methodName) ;
         string[] split = className.Split(' ');
         try{
-             tag = string.Format("{0}.{1}",(split[split.Length-1].Replace("(","").Replace(")","")).ToString(),methodName) ;
+             tag = string.Format("{0}.{1}",split[split.Length-1].Replace("(","").Replace(")",""),methodName) ;
         }catch{}
 
         var callingType     = new StackTrace(new StackFrame(skipFrames: 3)).GetFrame(0).GetMethod();
@@ -1855,7 +1855,7 @@ public class Benchy : MonoBehaviour
         //sorting objs in that scene by counting the types
         foreach (UnityEngine.Object obj in allObjectsInScene)
         {
-            string key = ((object)obj.GetType()).ToString();
+            string key = obj.GetType().ToString();
             if (profileInstances.ContainsKey(key))
             {
                 profileInstances[key]++;

@@ -1173,7 +1173,7 @@ public class BenchyRuntime : MonoBehaviour {
 						maxFunctionName = item.Key.Replace("\n", " ");
 					}
 					
-					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;;
+					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				}
 			}
 			
@@ -1236,7 +1236,7 @@ public class BenchyRuntime : MonoBehaviour {
 						maxFunctionName = item.Key.Replace("\n", " ");
 					}
 					
-					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;;
+					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				}
 			}
 			
@@ -1300,7 +1300,7 @@ public class BenchyRuntime : MonoBehaviour {
 						maxFunctionName = item.Key.Replace("\n", " ");
 					}
 					
-					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;;
+					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				}
 			}
 			
@@ -1364,7 +1364,7 @@ public class BenchyRuntime : MonoBehaviour {
 						maxFunctionName = item.Key.Replace("\n", " ");
 					}
 					
-					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;;
+					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				}
 			}
 			
@@ -1440,7 +1440,7 @@ public class BenchyRuntime : MonoBehaviour {
 					maxFunctionName = item.Key.Replace("\n", " ");
 				}
 				
-				maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;;
+				maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 			}
 		}
 		
