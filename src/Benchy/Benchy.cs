@@ -1430,8 +1430,7 @@ public class Benchy : MonoBehaviour
     { 
         var methodBase      = new StackFrame(skipFrames: 1, fNeedFileInfo: false).GetMethod();
         string methodName   = methodBase.Name; 
-        var callingType     = new StackFrame(skipFrames: 1, fNeedFileInfo: false).GetMethod(); 
-        var className       = callingType.DeclaringType.Name ;  
+        var className       = methodBase.DeclaringType.Name ;  
        
         if(microSection == string.Empty)
         { 
@@ -1455,8 +1454,7 @@ public class Benchy : MonoBehaviour
     {
         var methodBase      = new StackFrame(skipFrames: 1, fNeedFileInfo: false).GetMethod();
         string methodName   = methodBase.Name; 
-        var callingType     = new StackFrame(skipFrames: 1, fNeedFileInfo: false).GetMethod(); 
-        var className       = callingType.DeclaringType.Name ;  
+        var className       = methodBase.DeclaringType.Name ;  
 
         if(microSection == string.Empty)
         { 
@@ -1482,8 +1480,8 @@ public class Benchy : MonoBehaviour
     {
         _IsRunning = true;
 
-        var methodBase                  = new StackTrace(new StackFrame(skipFrames: 2)).GetFrame(0).GetMethod();
-        var callingType                 = new StackTrace(new StackFrame(skipFrames: 3)).GetFrame(0).GetMethod();
+        var methodBase                  = new StackFrame(skipFrames: 2).GetMethod();
+        var callingType                 = new StackFrame(skipFrames: 3).GetMethod();
         string filter                   = "";
         if(methodName == filter)
         {
@@ -1575,7 +1573,7 @@ public class Benchy : MonoBehaviour
                     classEntry.ParentItemID = (callingType.DeclaringType.Name + callingType.Name).GetHashCode();
                     try{
                             
-                            var callingCallingType  = new StackTrace(new StackFrame(skipFrames: 4)).GetFrame(0).GetMethod();
+                            var callingCallingType  = new StackFrame(skipFrames: 4).GetMethod();
                             if (callingCallingType != null)
                             { 
                                 classEntry.ParentItemID = (callingType.DeclaringType.Name + callingType.Name + callingCallingType.DeclaringType.Name + callingCallingType.Name).GetHashCode();
@@ -1663,7 +1661,7 @@ public class Benchy : MonoBehaviour
              tag = string.Format("{0}.{1}",split[split.Length-1].Replace("(","").Replace(")",""),methodName) ;
         }catch{}
 
-        var callingType     = new StackTrace(new StackFrame(skipFrames: 3)).GetFrame(0).GetMethod();
+        var callingType     = new StackFrame(skipFrames: 3).GetMethod();
 
         if(callingType != null)
         {
