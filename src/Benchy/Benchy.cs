@@ -1481,19 +1481,19 @@ public class Benchy : MonoBehaviour
         _IsRunning = true;
 
         var methodBase                  = new StackFrame(skipFrames: 2).GetMethod();
-        var callingType                 = new StackFrame(skipFrames: 3).GetMethod();
+        var callingMethod               = new StackFrame(skipFrames: 3).GetMethod();
         string filter                   = "";
         if(methodName == filter)
         {
-            Debug.Log(methodBase.Name + " p "+ callingType.Name + " c " + callingType.DeclaringType.Name);
+            Debug.Log(methodBase.Name + " p "+ callingMethod.Name + " c " + callingMethod.DeclaringType.Name);
         }
         string thisMethodName = "";
         string parentMethodName = "";
         try{
             thisMethodName                  = methodBase.Name;
-            if(callingType != null)
+            if(callingMethod != null)
             {
-                parentMethodName            = callingType.Name ;
+                parentMethodName            = callingMethod.Name ;
             }
         }
         catch(Exception ex)
@@ -1516,9 +1516,9 @@ public class Benchy : MonoBehaviour
         try{
              tag = string.Format("{0}.{1}",split[split.Length-1].Replace("(","").Replace(")",""),methodName) ;
         }catch{}
-        if(callingType != null)
+        if(callingMethod != null)
         {
-            tag     += " ( Child of: "+ callingType.DeclaringType.Name +"."+ callingType.Name +" )";
+            tag     += " ( Child of: "+ callingMethod.DeclaringType.Name +"."+ callingMethod.Name +" )";
         }
         if(methodName == filter)
         {
@@ -1560,23 +1560,23 @@ public class Benchy : MonoBehaviour
                     classEntry.ItemID   = (methodBase.DeclaringType.Name+methodBase.Name+methodName).GetHashCode();
                 }
     
-                if (callingType!=null && !methodName.Contains("(mp)") ) { 
-                    classEntry.ItemID = (methodBase.DeclaringType.Name + methodBase.Name + callingType.DeclaringType.Name + callingType.Name).GetHashCode();
-                } else if (callingType != null && methodName.Contains("(mp)")) { 
+                if (callingMethod!=null && !methodName.Contains("(mp)") ) { 
+                    classEntry.ItemID = (methodBase.DeclaringType.Name + methodBase.Name + callingMethod.DeclaringType.Name + callingMethod.Name).GetHashCode();
+                } else if (callingMethod != null && methodName.Contains("(mp)")) { 
                     classEntry.ItemID = (methodBase.DeclaringType.Name +
-                        methodBase.Name + callingType.DeclaringType.Name + callingType.Name+ methodName).GetHashCode();
+                        methodBase.Name + callingMethod.DeclaringType.Name + callingMethod.Name+ methodName).GetHashCode();
                 }
                 classEntry.Timing = System.DateTime.Now.Millisecond;
                  
                 try
                 {  
-                    classEntry.ParentItemID = (callingType.DeclaringType.Name + callingType.Name).GetHashCode();
+                    classEntry.ParentItemID = (callingMethod.DeclaringType.Name + callingMethod.Name).GetHashCode();
                     try{
                             
-                            var callingCallingType  = new StackFrame(skipFrames: 4).GetMethod();
-                            if (callingCallingType != null)
+                            var callingCallingMethod  = new StackFrame(skipFrames: 4).GetMethod();
+                            if (callingCallingMethod != null)
                             { 
-                                classEntry.ParentItemID = (callingType.DeclaringType.Name + callingType.Name + callingCallingType.DeclaringType.Name + callingCallingType.Name).GetHashCode();
+                                classEntry.ParentItemID = (callingMethod.DeclaringType.Name + callingMethod.Name + callingCallingMethod.DeclaringType.Name + callingCallingMethod.Name).GetHashCode();
                                 if(methodName == filter)
                                 {
                                     Debug.Log("PP");
@@ -1661,11 +1661,11 @@ public class Benchy : MonoBehaviour
              tag = string.Format("{0}.{1}",split[split.Length-1].Replace("(","").Replace(")",""),methodName) ;
         }catch{}
 
-        var callingType     = new StackFrame(skipFrames: 3).GetMethod();
+        var callingMethod   = new StackFrame(skipFrames: 3).GetMethod();
 
-        if(callingType != null)
+        if(callingMethod != null)
         {
-            tag     += " ( Child of: "+ callingType.DeclaringType.Name +"."+ callingType.Name +" )";
+            tag     += " ( Child of: "+ callingMethod.DeclaringType.Name +"."+ callingMethod.Name +" )";
         }
 
         //filter on ones we're recording
