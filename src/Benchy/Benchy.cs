@@ -18,7 +18,7 @@ public class Benchy : MonoBehaviour
     public static int sensitivity = 25;
     public static int cycleHertz = 1;
 
-    private static List<ClassEntry>                     instance;
+    private static List<ClassEntry>                     classEntries;
     private static Dictionary<string, ProfilePoint>     profiles = new Dictionary<string, ProfilePoint>();
     private static Dictionary<string, ProfileFPSTimeLine>profilesFPSTimeLine = new Dictionary<string, ProfileFPSTimeLine>();
     private static Dictionary<string, int>              profileInstances = new Dictionary<string, int>();
@@ -43,7 +43,7 @@ public class Benchy : MonoBehaviour
     private static int     IdFPSTimeLine=0;
     private static Stopwatch   sw;
     
-    public static List<ClassEntry> GetClassEntries(){if(instance==null){instance=new List<ClassEntry>();} return instance; }
+    public static List<ClassEntry> GetClassEntries(){if(classEntries==null){classEntries=new List<ClassEntry>();} return classEntries; }
     public static void ClearClassEntries() {GetClassEntries().Clear();}
 
 
@@ -161,10 +161,10 @@ public class Benchy : MonoBehaviour
                 { 
                     CsvRow row = new CsvRow(); 
                     row.Add("Root");
-                    row.Add(instance[i].isRoot.ToString());
-                    row.Add(instance[i].isVisible.ToString());
-                    row.Add(instance[i].ItemID.ToString());
-                    string key = instance[i].key;
+                    row.Add(classEntries[i].isRoot.ToString());
+                    row.Add(classEntries[i].isVisible.ToString());
+                    row.Add(classEntries[i].ItemID.ToString());
+                    string key = classEntries[i].key;
                     if(key!=null)
                     {
                        row.Add(key);
@@ -173,7 +173,7 @@ public class Benchy : MonoBehaviour
                     {
                         row.Add("");
                     }
-                     int? parentItemID = instance[i].ParentItemID;
+                     int? parentItemID = classEntries[i].ParentItemID;
                      if(parentItemID!=null)
                      {
                         row.Add(parentItemID.ToString());
@@ -182,7 +182,7 @@ public class Benchy : MonoBehaviour
                      {
                         row.Add("-1");
                      }
-                     row.Add(instance[i].Timing.ToString());
+                     row.Add(classEntries[i].Timing.ToString());
                     writer.WriteRow(row);
                 }
         }
@@ -421,7 +421,7 @@ public class Benchy : MonoBehaviour
         #endregion
         #region .cen
         try{
-            instance = new List<ClassEntry>();
+            classEntries = new List<ClassEntry>();
             using (CsvFileReader reader = new CsvFileReader(filename.Replace(timestamp+".csv","")+timestamp+".cen"))
             {
                 CsvRow row = new CsvRow();
@@ -478,7 +478,7 @@ public class Benchy : MonoBehaviour
                         i++;
                     }
                     info.ChildComments = new List<ClassEntry>();
-                    instance.Add(info);
+                    classEntries.Add(info);
                 }
             }
         } catch {}
@@ -1547,7 +1547,7 @@ public class Benchy : MonoBehaviour
         
 
         try {
-                instance          = GetClassEntries();
+                classEntries      = GetClassEntries();
                 ClassEntry classEntry = new ClassEntry( );
    
                 classEntry.key           = tag;
@@ -1593,9 +1593,9 @@ public class Benchy : MonoBehaviour
                     classEntry.ParentItemID =null;
                 }
                 
-                if(!instance.Where(c=>c.ItemID== classEntry.ItemID ).Any())
+                if(!classEntries.Where(c=>c.ItemID== classEntry.ItemID ).Any())
                 {
-                    instance.Add(classEntry);
+                    classEntries.Add(classEntry);
                     if(methodName == filter)
                     {
                         Debug.Log(classEntry.key);
