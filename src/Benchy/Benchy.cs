@@ -1702,8 +1702,7 @@ public class Benchy : MonoBehaviour
         profiles[tag] = currentProfile;
         if(entry!=null)
         {
-            TimeSpan totalMs = new TimeSpan();
-            totalMs                             = DateTime.UtcNow - currentProfile.lastRecordedDT;
+            TimeSpan totalMs = DateTime.UtcNow - currentProfile.lastRecordedDT;
             if(cycleHertz == 0 ){cycleHertz = 1;}
             entry.totalMs = ((totalMs).TotalMilliseconds  * (100/cycleHertz)) / (100/cycleHertz)- (20000/cycleHertz-200) ;
             if(entry.totalMs<0){entry.totalMs=0;}

@@ -23,9 +23,6 @@ public class BenchyRuntime : MonoBehaviour {
     static bool firstTimeRun = true;
 	static void StartRuntimeCapture() {
 		if(firstTimeRun) {
-			float height = Screen.height; 
-			float width = Screen.width;
-
             PlayGUISkin = GUI.skin;
 			
 			GUI.skin = PlayGUISkin;
@@ -113,7 +110,6 @@ public class BenchyRuntime : MonoBehaviour {
 			GUI.Label(new Rect(Screen.width - 310, 10, 300, 310), " ", background); 		
 			GUI.Label(new Rect(Screen.width - 310, 10, 300, 25), "Executed Methods", topicName); 		
 			
-			int longestMethodNameLength = 0;
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
@@ -172,7 +168,6 @@ public class BenchyRuntime : MonoBehaviour {
 			GUI.Label(new Rect(10, 10, 300, 310), " ", background); 		
 			GUI.Label(new Rect(10, 10, 300, 25), "Expensive Methods", topicName); 		
 			
-			int longestMethodNameLength = 0;
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
@@ -289,7 +284,6 @@ public class BenchyRuntime : MonoBehaviour {
 			GUI.Label(new Rect(Screen.width - 310, Screen.height - 320, 300, 310), " ", background); 		
 			GUI.Label(new Rect(Screen.width - 310, Screen.height - 320, 300, 25), "Expensive Methods", topicName); 		
 
-			int longestMethodNameLength = 0;
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
@@ -352,7 +346,6 @@ public class BenchyRuntime : MonoBehaviour {
 			GUI.Label(new Rect(Screen.width - 310, 10, 300, 310), " ", background); 		
 			GUI.Label(new Rect(Screen.width - 310, 10, 300, 25), "Executed Methods", topicName); 		
 			
-			int longestMethodNameLength = 0;
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
@@ -409,7 +402,6 @@ public class BenchyRuntime : MonoBehaviour {
 			GUI.Label(new Rect(10, 10, 300, 310), " ", background); 		
 			GUI.Label(new Rect(10, 10, 300, 25), "Expensive Methods", topicName); 		
 			
-			int longestMethodNameLength = 0;
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
@@ -522,7 +514,6 @@ public class BenchyRuntime : MonoBehaviour {
 			GUI.Label(new Rect(Screen.width - 310, Screen.height - 320, 300, 310), " ", background); 		
 			GUI.Label(new Rect(Screen.width - 310, Screen.height - 320, 300, 25), "Expensive Methods", topicName); 		
 
-			int longestMethodNameLength = 0;
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
