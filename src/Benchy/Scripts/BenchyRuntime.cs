@@ -119,8 +119,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (Screen.width - 305, 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
                 totalMSCalls += item.Value.totalCalls;
@@ -136,8 +136,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percTotal = (double)item.Value.totalCalls / maxMethodCalls;
 
@@ -177,8 +176,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (15, 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
                 totalMSCalls += item.Value.totalCalls;
@@ -194,8 +193,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percTotal = (double)item.Value.totalCalls / maxMethodCalls;
 
@@ -235,8 +233,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (15, Screen.height - 320 + 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
                 totalMSCalls += item.Value.totalCalls;
@@ -252,8 +250,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percTotal = (double)item.Value.totalCalls / maxMethodCalls;
 
@@ -293,8 +290,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (Screen.width - 305, Screen.height - 320 + 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
                 totalMSCalls += item.Value.totalCalls;
@@ -310,8 +307,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percTotal = (double)item.Value.totalCalls / maxMethodCalls;
 
@@ -355,8 +351,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (Screen.width - 305, 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalMilliseconds / item.Value.totalCalls;
                 totalMSCalls += item.Value.totalCalls;
@@ -372,8 +368,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percCall = (double)item.Value.totalCalls / maxMethodCalls;
 				double perc = percCall  * 100; 
@@ -411,8 +406,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (15, 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
                 totalMSCalls += item.Value.totalCalls;
@@ -428,8 +423,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percCall = (double)item.Value.totalCalls / maxMethodCalls;
 				double perc = percCall  * 100; 
@@ -467,8 +461,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (15, Screen.height - 320 + 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
                 totalMSCalls += item.Value.totalCalls;
@@ -484,8 +478,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percCall = (double)item.Value.totalCalls / maxMethodCalls;
 				double perc = percCall  * 100; 
@@ -523,8 +516,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (Screen.width - 305, Screen.height - 320 + 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
                 totalMSCalls += item.Value.totalCalls;
@@ -540,8 +533,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percCall = (double)item.Value.totalCalls / maxMethodCalls;
 				double perc = percCall  * 100; 
@@ -584,8 +576,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (Screen.width - 305, 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -611,8 +603,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
@@ -653,8 +644,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (15, 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -680,8 +671,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
@@ -722,8 +712,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (15, Screen.height - 320 + 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -749,8 +739,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percTotal = (item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls) / maxMethodCalls;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls).ToString("F3");
@@ -791,8 +780,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (Screen.width - 305, Screen.height - 320 + 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -818,8 +807,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
@@ -864,8 +852,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (Screen.width - 305, 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
                 totalMSCalls += item.Value.totalCalls;
@@ -891,8 +879,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
@@ -933,8 +920,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (15, 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -960,8 +947,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
@@ -1002,8 +988,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (15, Screen.height - 320 + 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -1029,8 +1015,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
@@ -1071,8 +1056,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.BeginArea(new Rect (Screen.width - 305, Screen.height - 320 + 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
 			
-			var projects = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -1098,8 +1083,7 @@ public class BenchyRuntime : MonoBehaviour {
 				}
 			}			
 
-			var projects2 = from method in Benchy.GetProfile orderby method.Key select method;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects2)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
@@ -1151,8 +1135,8 @@ public class BenchyRuntime : MonoBehaviour {
 			double maxValue = 0;
 			string maxFunctionName = "";
 			
-			var projects = from method2 in Benchy.GetProfile orderby method2.Key select method2;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method2 in Benchy.GetProfile orderby method2.Key select method2;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -1170,8 +1154,7 @@ public class BenchyRuntime : MonoBehaviour {
 			
 			maxMethodCalls = 0;
 			string method = "";
-			projects = from method2 in Benchy.GetProfile orderby method2.Key select method2;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -1214,8 +1197,8 @@ public class BenchyRuntime : MonoBehaviour {
 			double maxValue = 0;
 			string maxFunctionName = "";
 			
-			var projects = from method2 in Benchy.GetProfile orderby method2.Key select method2;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method2 in Benchy.GetProfile orderby method2.Key select method2;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -1233,8 +1216,7 @@ public class BenchyRuntime : MonoBehaviour {
 			
 			maxMethodCalls = 0;
 			string method = "";
-			projects = from method2 in Benchy.GetProfile orderby method2.Key select method2;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -1278,8 +1260,8 @@ public class BenchyRuntime : MonoBehaviour {
 			double maxValue = 0;
 			string maxFunctionName = "";
 			
-			var projects = from method2 in Benchy.GetProfile orderby method2.Key select method2;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method2 in Benchy.GetProfile orderby method2.Key select method2;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -1297,8 +1279,7 @@ public class BenchyRuntime : MonoBehaviour {
 			
 			maxMethodCalls = 0;
 			string method = "";
-			projects = from method2 in Benchy.GetProfile orderby method2.Key select method2;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -1342,8 +1323,8 @@ public class BenchyRuntime : MonoBehaviour {
 			double maxValue = 0;
 			string maxFunctionName = "";
 			
-			var projects = from method2 in Benchy.GetProfile orderby method2.Key select method2;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			var profiledMethods = from method2 in Benchy.GetProfile orderby method2.Key select method2;
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -1361,8 +1342,7 @@ public class BenchyRuntime : MonoBehaviour {
 			
 			maxMethodCalls = 0;
 			string method = "";
-			projects = from method2 in Benchy.GetProfile orderby method2.Key select method2;
-			foreach(KeyValuePair<string, ProfilePoint> item in projects)
+			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
 				totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
@@ -1418,8 +1398,8 @@ public class BenchyRuntime : MonoBehaviour {
 		double maxValue = 0;
 		string maxFunctionName = "";
 		
-		var projects = from method in Benchy.GetProfile orderby method.Key select method;
-		foreach(KeyValuePair<string, ProfilePoint> item in projects)
+		var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
+		foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 		{
 			totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 			totalMSCalls += item.Value.totalCalls;
@@ -1446,8 +1426,8 @@ public class BenchyRuntime : MonoBehaviour {
 		double maxMethodCalls = 0;
 		string method = "";
 		
-		var projects = from method2 in Benchy.GetProfile orderby method2.Key select method2;
-		foreach(KeyValuePair<string, ProfilePoint> item in projects)
+		var profiledMethods = from method2 in Benchy.GetProfile orderby method2.Key select method2;
+		foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 		{
 			totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 			totalMSCalls += item.Value.totalCalls;
