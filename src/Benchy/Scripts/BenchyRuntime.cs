@@ -570,8 +570,8 @@ public class BenchyRuntime : MonoBehaviour {
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
-			double maxMethodCalls = 0;
-            string maxMethodsCallsName = "";
+			double maxValue = 0;
+            string maxFunctionName = "";
 
 			GUILayout.BeginArea(new Rect (Screen.width - 305, 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
@@ -582,14 +582,14 @@ public class BenchyRuntime : MonoBehaviour {
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
 
-				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxMethodCalls) {
-					maxMethodsCallsName = item.Key;
+				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxValue) {
+					maxFunctionName = item.Key;
 					
 					if(item.Value.microProfilingSection) {
-						maxMethodsCallsName = item.Key.Replace("\n", " ");
+						maxFunctionName = item.Key.Replace("\n", " ");
 					}
 					
-					maxMethodCalls = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
+					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				}
 	
 				if(longestMethodNameLength < item.Key.Length) {
@@ -605,7 +605,7 @@ public class BenchyRuntime : MonoBehaviour {
 
 			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
-				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
+				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxValue;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
 				
 				string lblFunctionName = item.Key;
@@ -625,8 +625,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.EndScrollView ();
 			GUILayout.EndArea ();
 			
-			GUI.Label(new Rect(Screen.width - 305, 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxMethodsCallsName), textStyle);
-			GUI.Label(new Rect(Screen.width - 305, 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxMethodCalls.ToString("0.000")), textStyle);
+			GUI.Label(new Rect(Screen.width - 305, 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxFunctionName), textStyle);
+			GUI.Label(new Rect(Screen.width - 305, 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxValue.ToString("0.000")), textStyle);
 		}
 		
 		// TOP LEFT
@@ -638,8 +638,8 @@ public class BenchyRuntime : MonoBehaviour {
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
-			double maxMethodCalls = 0;
-            string maxMethodsCallsName = "";
+			double maxValue = 0;
+            string maxFunctionName = "";
 			
 			GUILayout.BeginArea(new Rect (15, 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
@@ -650,14 +650,14 @@ public class BenchyRuntime : MonoBehaviour {
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
 
-				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxMethodCalls) {
-					maxMethodsCallsName = item.Key;
+				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxValue) {
+					maxFunctionName = item.Key;
 					
 					if(item.Value.microProfilingSection) {
-						maxMethodsCallsName = item.Key.Replace("\n", " ");
+						maxFunctionName = item.Key.Replace("\n", " ");
 					}
 					
-					maxMethodCalls = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
+					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				}
 	
 				if(longestMethodNameLength < item.Key.Length) {
@@ -673,7 +673,7 @@ public class BenchyRuntime : MonoBehaviour {
 
 			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
-				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
+				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxValue;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
 				
 				string lblFunctionName = item.Key;
@@ -693,8 +693,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.EndScrollView ();
 			GUILayout.EndArea ();
 
-			GUI.Label(new Rect(15, 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxMethodsCallsName), textStyle);
-			GUI.Label(new Rect(15, 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxMethodCalls.ToString("0.000")), textStyle);
+			GUI.Label(new Rect(15, 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxFunctionName), textStyle);
+			GUI.Label(new Rect(15, 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxValue.ToString("0.000")), textStyle);
 		}
 		
         // BOTTOM LEFT
@@ -706,8 +706,8 @@ public class BenchyRuntime : MonoBehaviour {
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
-			double maxMethodCalls = 0;
-            string maxMethodsCallsName = "";
+			double maxValue = 0;
+            string maxFunctionName = "";
 
 			GUILayout.BeginArea(new Rect (15, Screen.height - 320 + 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
@@ -718,14 +718,14 @@ public class BenchyRuntime : MonoBehaviour {
                 totalMS += item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
 
-				if(item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls > maxMethodCalls) {
-					maxMethodsCallsName = item.Key;
+				if(item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls > maxValue) {
+					maxFunctionName = item.Key;
 					
 					if(item.Value.microProfilingSection) {
-						maxMethodsCallsName = item.Key.Replace("\n", " ");
+						maxFunctionName = item.Key.Replace("\n", " ");
 					}
 					
-					maxMethodCalls = item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls;
+					maxValue = item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls;
 				}
 	
 				if(longestMethodNameLength < item.Key.Length) {
@@ -741,7 +741,7 @@ public class BenchyRuntime : MonoBehaviour {
 
 			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
-				double percTotal = (item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls) / maxMethodCalls;
+				double percTotal = (item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls) / maxValue;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls).ToString("F3");
 				
 				string lblFunctionName = item.Key;
@@ -761,8 +761,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.EndScrollView ();			
 			GUILayout.EndArea ();
 
-			GUI.Label(new Rect(15, Screen.height - 320 + 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxMethodsCallsName), textStyle);
-			GUI.Label(new Rect(15, Screen.height - 320 + 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxMethodCalls.ToString("0.000")), textStyle);
+			GUI.Label(new Rect(15, Screen.height - 320 + 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxFunctionName), textStyle);
+			GUI.Label(new Rect(15, Screen.height - 320 + 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxValue.ToString("0.000")), textStyle);
 		}
 		
 		// BOttOM RIGHT
@@ -774,8 +774,8 @@ public class BenchyRuntime : MonoBehaviour {
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
-			double maxMethodCalls = 0;
-            string maxMethodsCallsName = "";
+			double maxValue = 0;
+            string maxFunctionName = "";
 
 			GUILayout.BeginArea(new Rect (Screen.width - 305, Screen.height - 320 + 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
@@ -786,14 +786,14 @@ public class BenchyRuntime : MonoBehaviour {
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
 
-				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxMethodCalls) {
-					maxMethodsCallsName = item.Key;
+				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxValue) {
+					maxFunctionName = item.Key;
 					
 					if(item.Value.microProfilingSection) {
-						maxMethodsCallsName = item.Key.Replace("\n", " ");
+						maxFunctionName = item.Key.Replace("\n", " ");
 					}
 					
-					maxMethodCalls = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
+					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				}
 	
 				if(longestMethodNameLength < item.Key.Length) {
@@ -809,7 +809,7 @@ public class BenchyRuntime : MonoBehaviour {
 
 			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
-				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
+				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxValue;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
 				
 				string lblFunctionName = item.Key;
@@ -829,8 +829,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.EndScrollView ();			
 			GUILayout.EndArea ();
 			
-			GUI.Label(new Rect(Screen.width - 305, Screen.height - 320 + 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxMethodsCallsName), textStyle);
-			GUI.Label(new Rect(Screen.width - 305, Screen.height - 320 + 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxMethodCalls.ToString("0.000")), textStyle);
+			GUI.Label(new Rect(Screen.width - 305, Screen.height - 320 + 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxFunctionName), textStyle);
+			GUI.Label(new Rect(Screen.width - 305, Screen.height - 320 + 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxValue.ToString("0.000")), textStyle);
 		}		
 	}
 	
@@ -846,8 +846,8 @@ public class BenchyRuntime : MonoBehaviour {
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
-			double maxMethodCalls = 0;
-            string maxMethodsCallsName = "";
+			double maxValue = 0;
+            string maxFunctionName = "";
 
 			GUILayout.BeginArea(new Rect (Screen.width - 305, 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
@@ -858,14 +858,14 @@ public class BenchyRuntime : MonoBehaviour {
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
                 totalMSCalls += item.Value.totalCalls;
 
-				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxMethodCalls) {
-					maxMethodsCallsName = item.Key;
+				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxValue) {
+					maxFunctionName = item.Key;
 					
 					if(item.Value.microProfilingSection) {
-						maxMethodsCallsName = item.Key.Replace("\n", " ");
+						maxFunctionName = item.Key.Replace("\n", " ");
 					}
 					
-					maxMethodCalls = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
+					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				}
 	
 				if(longestMethodNameLength < item.Key.Length) {
@@ -881,7 +881,7 @@ public class BenchyRuntime : MonoBehaviour {
 
 			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
-				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
+				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxValue;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
 				
 				string lblFunctionName = item.Key;
@@ -901,8 +901,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.EndScrollView ();
 			GUILayout.EndArea ();
 			
-				GUI.Label(new Rect(Screen.width - 305, 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxMethodsCallsName), textStyle);
-				GUI.Label(new Rect(Screen.width - 305, 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxMethodCalls.ToString("0.000")), textStyle);
+				GUI.Label(new Rect(Screen.width - 305, 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxFunctionName), textStyle);
+				GUI.Label(new Rect(Screen.width - 305, 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxValue.ToString("0.000")), textStyle);
 		}
 		
 		// TOP LEFT
@@ -914,8 +914,8 @@ public class BenchyRuntime : MonoBehaviour {
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
-			double maxMethodCalls = 0;
-            string maxMethodsCallsName = "";
+			double maxValue = 0;
+            string maxFunctionName = "";
 			
 			GUILayout.BeginArea(new Rect (15, 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
@@ -926,14 +926,14 @@ public class BenchyRuntime : MonoBehaviour {
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
 
-				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxMethodCalls) {
-					maxMethodsCallsName = item.Key;
+				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxValue) {
+					maxFunctionName = item.Key;
 					
 					if(item.Value.microProfilingSection) {
-						maxMethodsCallsName = item.Key.Replace("\n", " ");
+						maxFunctionName = item.Key.Replace("\n", " ");
 					}
 					
-					maxMethodCalls = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
+					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				}
 	
 				if(longestMethodNameLength < item.Key.Length) {
@@ -949,7 +949,7 @@ public class BenchyRuntime : MonoBehaviour {
 
 			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
-				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
+				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxValue;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
 				
 				string lblFunctionName = item.Key;
@@ -969,8 +969,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.EndScrollView ();
 			GUILayout.EndArea ();
 
-			GUI.Label(new Rect(15, 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxMethodsCallsName), textStyle);
-			GUI.Label(new Rect(15, 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxMethodCalls.ToString("0.000")), textStyle);
+			GUI.Label(new Rect(15, 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxFunctionName), textStyle);
+			GUI.Label(new Rect(15, 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxValue.ToString("0.000")), textStyle);
 		}
 		
         // BOTTOM LEFT
@@ -982,8 +982,8 @@ public class BenchyRuntime : MonoBehaviour {
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
-			double maxMethodCalls = 0;
-            string maxMethodsCallsName = "";
+			double maxValue = 0;
+            string maxFunctionName = "";
 
 			GUILayout.BeginArea(new Rect (15, Screen.height - 320 + 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
@@ -994,14 +994,14 @@ public class BenchyRuntime : MonoBehaviour {
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
 
-				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxMethodCalls) {
-					maxMethodsCallsName = item.Key;
+				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxValue) {
+					maxFunctionName = item.Key;
 					
 					if(item.Value.microProfilingSection) {
-						maxMethodsCallsName = item.Key.Replace("\n", " ");
+						maxFunctionName = item.Key.Replace("\n", " ");
 					}
 					
-					maxMethodCalls = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
+					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				}
 	
 				if(longestMethodNameLength < item.Key.Length) {
@@ -1017,7 +1017,7 @@ public class BenchyRuntime : MonoBehaviour {
 
 			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
-				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
+				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxValue;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
 				
 				string lblFunctionName = item.Key;
@@ -1037,8 +1037,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.EndScrollView ();			
 			GUILayout.EndArea ();
 
-			GUI.Label(new Rect(15, Screen.height - 320 + 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxMethodsCallsName), textStyle);
-			GUI.Label(new Rect(15, Screen.height - 320 + 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxMethodCalls.ToString("0.000")), textStyle);
+			GUI.Label(new Rect(15, Screen.height - 320 + 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxFunctionName), textStyle);
+			GUI.Label(new Rect(15, Screen.height - 320 + 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxValue.ToString("0.000")), textStyle);
 		}
 		
 		// BOttOM RIGHT
@@ -1050,8 +1050,8 @@ public class BenchyRuntime : MonoBehaviour {
 			double totalMS = 0.0;
 			double totalMSCalls = 0;
 			
-			double maxMethodCalls = 0;
-            string maxMethodsCallsName = "";
+			double maxValue = 0;
+            string maxFunctionName = "";
 
 			GUILayout.BeginArea(new Rect (Screen.width - 305, Screen.height - 320 + 35, 295, 175));			
             scrollArea = GUILayout.BeginScrollView (scrollArea);		
@@ -1062,14 +1062,14 @@ public class BenchyRuntime : MonoBehaviour {
                 totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
 
-				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxMethodCalls) {
-					maxMethodsCallsName = item.Key;
+				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxValue) {
+					maxFunctionName = item.Key;
 					
 					if(item.Value.microProfilingSection) {
-						maxMethodsCallsName = item.Key.Replace("\n", " ");
+						maxFunctionName = item.Key.Replace("\n", " ");
 					}
 					
-					maxMethodCalls = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
+					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				}
 	
 				if(longestMethodNameLength < item.Key.Length) {
@@ -1085,7 +1085,7 @@ public class BenchyRuntime : MonoBehaviour {
 
 			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
-				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxMethodCalls;
+				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxValue;
 				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
 				
 				string lblFunctionName = item.Key;
@@ -1105,8 +1105,8 @@ public class BenchyRuntime : MonoBehaviour {
 			GUILayout.EndScrollView ();			
 			GUILayout.EndArea ();
 			
-			GUI.Label(new Rect(Screen.width - 305, Screen.height - 320 + 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxMethodsCallsName), textStyle);
-			GUI.Label(new Rect(Screen.width - 305, Screen.height - 320 + 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxMethodCalls.ToString("0.000")), textStyle);
+			GUI.Label(new Rect(Screen.width - 305, Screen.height - 320 + 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxFunctionName), textStyle);
+			GUI.Label(new Rect(Screen.width - 305, Screen.height - 320 + 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxValue.ToString("0.000")), textStyle);
 		}		
 	}
 
