@@ -323,11 +323,14 @@ public class BenchyTests
     {
         script.Tick();
         script.Tick();
+        var tick = Benchy.GetProfile[Tag("Tick")];
+        string ms = (tick.totalTime_.TotalMilliseconds / tick.totalCalls).ToString("0.000");
 
         foreach (Location location in Enum.GetValues(typeof(Location)))
         {
             string overview = Printed(() => BenchyRuntime.RenderOverviewWidget(location));
             Assert.Contains("Most Expensive:\t " + Tag("Tick"), overview);
+            Assert.Contains(" at " + ms + " ms", overview);
             Assert.Contains("Most Executed:\t\t " + Tag("Aim (mp)"), overview);
             Assert.Contains("at 2 calls", overview);
 
@@ -338,7 +341,8 @@ public class BenchyTests
             Assert.Contains(Tag("Tick") + "\n100.0%\n", callsPerc);
 
             string expensive = Printed(() => BenchyRuntime.RenderExpensiveMethodsMSWidget(location));
-            Assert.Matches(Regex.Escape(Tag("Tick")) + @"\n\d+\.\d{3}ms\n", expensive);
+            Assert.Contains(Tag("Tick") + "\n" + ms + "ms\n", expensive);
+            Assert.Contains(" at " + ms + " ms", expensive);
 
             string expensivePerc = Printed(() => BenchyRuntime.RenderExpensiveMethodsPercWidget(location));
             Assert.Matches(Regex.Escape(Tag("Tick")) + @"\n\d+\.\d%\n", expensivePerc);
@@ -350,6 +354,7 @@ public class BenchyTests
     {
         script.Tick();
         RunFrames(1);
+        var tick = Benchy.GetProfile[Tag("Tick")];
 
         string labels = Printed(() =>
         {
@@ -367,7 +372,7 @@ public class BenchyTests
         Assert.Contains("High " + Benchy.GetHighestFPS.ToString("0"), labels);
         Assert.Contains("Memory " + (Benchy.GetMemoryAlloc / 1000000.0).ToString("0") + " mb", labels);
         Assert.Contains("Peak " + (Benchy.GetPeakMemoryAlloc / 1000000.0).ToString("0") + " mb", labels);
-        Assert.Matches("Expensive " + Regex.Escape(Tag("Tick")) + @" at \d+\.\d{3} ms", labels);
+        Assert.Contains("Expensive " + Tag("Tick") + " at " + (tick.totalTime_.TotalMilliseconds / tick.totalCalls).ToString("0.000") + " ms", labels);
         Assert.Contains("Executed " + Tag("Aim (mp)") + " with 1 calls", labels);
     }
 

@@ -715,17 +715,17 @@ public class BenchyRuntime : MonoBehaviour {
 			var profiledMethods = from method in Benchy.GetProfile orderby method.Key select method;
 			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
-                totalMS += item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls;
+                totalMS += item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				totalMSCalls += item.Value.totalCalls;
 
-				if(item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls > maxValue) {
+				if(item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls > maxValue) {
 					maxFunctionName = item.Key;
 					
 					if(item.Value.microProfilingSection) {
 						maxFunctionName = item.Key.Replace("\n", " ");
 					}
 					
-					maxValue = item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls;
+					maxValue = item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls;
 				}
 	
 				if(longestMethodNameLength < item.Key.Length) {
@@ -741,8 +741,8 @@ public class BenchyRuntime : MonoBehaviour {
 
 			foreach(KeyValuePair<string, ProfilePoint> item in profiledMethods)
 			{
-				double percTotal = (item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls) / maxValue;
-				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls).ToString("F3");
+				double percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / maxValue;
+				string lblAverageValue = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls).ToString("F3");
 				
 				string lblFunctionName = item.Key;
 				
@@ -750,7 +750,7 @@ public class BenchyRuntime : MonoBehaviour {
 					lblFunctionName = "\t+" + item.Value.microProfilingSectionDesc;
 				}
 				
-				percTotal = (item.Value.totalTime_.TotalMilliseconds / 10.0 / item.Value.totalCalls) / totalMS;
+				percTotal = (item.Value.totalTime_.TotalMilliseconds / item.Value.totalCalls) / totalMS;
 				
 				GUILayout.BeginHorizontal ();
 				GUILayout.Label(lblFunctionName, textStyle);
@@ -1171,7 +1171,7 @@ public class BenchyRuntime : MonoBehaviour {
 			}
 			
 			GUI.Label(new Rect(Screen.width - 305, 210, 295, 25), string.Format("{0} {1} ", "Most Expensive:\t", maxFunctionName), textStyle);
-			GUI.Label(new Rect(Screen.width - 305, 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", (maxValue / 10.0).ToString("0.000")), textStyle);
+			GUI.Label(new Rect(Screen.width - 305, 235, 295, 25), string.Format("{0} at {1} ms", "\t\t\t\t\t\t\t", maxValue.ToString("0.000")), textStyle);
 			GUI.Label(new Rect(Screen.width - 305, 260, 295, 25), string.Format("{0} {1} ", "Most Executed:\t\t", method), textStyle);
 			GUI.Label(new Rect(Screen.width - 305, 285, 295, 25), string.Format("{0} at {1} calls", "\t\t\t\t\t\t\t", maxMethodCalls.ToString("0")), textStyle);
 		}
@@ -1415,7 +1415,7 @@ public class BenchyRuntime : MonoBehaviour {
 			}
 		}
 		
-		GUI.Label(new Rect(left, top, width, height), string.Format("{0} {1} at {2} ms", labelText, maxFunctionName, (maxValue / 10.0).ToString("0.000")));
+		GUI.Label(new Rect(left, top, width, height), string.Format("{0} {1} at {2} ms", labelText, maxFunctionName, maxValue.ToString("0.000")));
 	}
 
 	public static void DisplayMostExecutedMethodCall(float left, float top, float width, float height, string labelText = "") {
